@@ -1,0 +1,8 @@
+namespace BackupAgent.Diagnostics.Interfaces
+{
+    public enum DiagnosticLevel
+    {
+        Critical,
+        Warning
+    }
+}

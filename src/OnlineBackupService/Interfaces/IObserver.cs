@@ -1,0 +1,7 @@
+namespace BackupAgent.Interfaces
+{
+    public interface IObserver
+    {
+        void Update(ISubject subject, string mode, object data);
+    }
+}

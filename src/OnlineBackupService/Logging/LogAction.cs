@@ -1,0 +1,14 @@
+namespace BackupAgent.Logging
+{
+    public enum LogAction
+    {
+        StartRomoteService,
+        StartSchedulerJob,
+        ChangeOnlineBackupServiceModeIfNecessary
+    }
+
+    public enum LogType
+    {
+        None
+    }
+}

@@ -1,0 +1,4 @@
+namespace BackupAgent.Utils
+{
+    public delegate T Function<T>();
+}
