@@ -1,6 +1,5 @@
-// Stand-in for the backup server's web service (.../BackupAgentServices/BAWebService.asmx, the settings' webref).
-// It keeps each account on this machine in <temp>/BAWebService/<host of Url>/<user>/: the password of its first
-// login, a folder of numbered versions for each stored file, the secret key and an outbox of e-mails.
+// Stand-in for the backup server's web service (BAWebService.asmx, the settings' webref). It keeps each account in
+// <temp>/BAWebService/<host of Url>/<user>/: its password, a folder of versions for each stored file, the secret key, an outbox.
 namespace BackupAgent.WebService.BAService
 {
     using System;
@@ -9,8 +8,6 @@ namespace BackupAgent.WebService.BAService
 
     public class BAWebService
     {
-        private const int DefaultRetention = 5;
-
         public string Url { get; set; }
 
         public int Timeout { get; set; }
@@ -22,7 +19,7 @@ namespace BackupAgent.WebService.BAService
 
         public bool Login(string user, string password)
         {
-            string passwordFile = Path.Combine(AccountFolder(user), "password");
+            string passwordFile = Path.Combine(Account(user), "password");
             if (!File.Exists(passwordFile))
             {
                 File.WriteAllText(passwordFile, password);
@@ -33,39 +30,32 @@ namespace BackupAgent.WebService.BAService
 
         public long GetUsedSize(string user, string password)
         {
-            return Versions(FilesFolder(user, password)).Sum(version => new FileInfo(version).Length);
+            return Versions(Folder(user, password, "files")).Sum(version => new FileInfo(version).Length);
         }
 
         public long UploadFile(string user, string password, string computer, string path, byte[] data)
         {
-            string folder = FileFolder(user, password, computer, path);
-            string last = Versions(folder).LastOrDefault();
-            int next = last == null ? 1 : int.Parse(Path.GetFileNameWithoutExtension(last)) + 1;
-            File.WriteAllBytes(Path.Combine(folder, next.ToString("D9") + ".version"), data);
+            string folder = Folder(user, password, "files", computer, Uri.EscapeDataString(path));
+            File.WriteAllBytes(Path.Combine(folder, DateTime.UtcNow.Ticks + ".version"), data);
             string retention = Path.Combine(folder, "retention");
-            Trim(folder, File.Exists(retention) ? int.Parse(File.ReadAllText(retention)) : DefaultRetention);
+            Trim(folder, File.Exists(retention) ? int.Parse(File.ReadAllText(retention)) : 5);
             return GetUsedSize(user, password);
         }
 
         public string[] ListFiles(string user, string password, string computer, string path)
         {
-            string folder = path.TrimEnd('/', '\\');
-            return Directory.GetDirectories(Path.Combine(FilesFolder(user, password), computer))
-                .Select(stored => Uri.UnescapeDataString(Path.GetFileName(stored)))
-                .Where(stored => stored == folder || stored.StartsWith(folder + Path.DirectorySeparatorChar))
-                .ToArray();
+            return Stored(user, password, computer, path).Select(folder => Uri.UnescapeDataString(Path.GetFileName(folder))).ToArray();
         }
 
         public byte[] DownloadFile(string user, string password, string computer, string path)
         {
-            return File.ReadAllBytes(Versions(FileFolder(user, password, computer, path)).Last());
+            return File.ReadAllBytes(Versions(Folder(user, password, "files", computer, Uri.EscapeDataString(path))).Last());
         }
 
         public void DeleteFiles(string user, string password, string computer, string path, bool oldVersionsOnly)
         {
-            foreach (string file in ListFiles(user, password, computer, path))
+            foreach (string folder in Stored(user, password, computer, path))
             {
-                string folder = FileFolder(user, password, computer, file);
                 if (oldVersionsOnly)
                 {
                     Trim(folder, 1);
@@ -79,9 +69,8 @@ namespace BackupAgent.WebService.BAService
 
         public void SetRetention(string user, string password, string computer, string path, int versions)
         {
-            foreach (string file in ListFiles(user, password, computer, path))
+            foreach (string folder in Stored(user, password, computer, path))
             {
-                string folder = FileFolder(user, password, computer, file);
                 File.WriteAllText(Path.Combine(folder, "retention"), versions.ToString());
                 Trim(folder, versions);
             }
@@ -89,13 +78,12 @@ namespace BackupAgent.WebService.BAService
 
         public void StoreSecretKey(string user, string password, string key)
         {
-            File.WriteAllText(Path.Combine(CheckedAccount(user, password), "secret.key"), key);
+            File.WriteAllText(Path.Combine(Folder(user, password), "secret.key"), key);
         }
 
         public void SendEMail(string user, string password, string language, string subject, string body)
         {
-            string outbox = Directory.CreateDirectory(Path.Combine(CheckedAccount(user, password), "outbox")).FullName;
-            File.WriteAllText(Path.Combine(outbox, DateTime.Now.Ticks + ".eml"), "Subject: " + subject + "\nContent-Language: " + language + "\n\n" + body);
+            File.WriteAllText(Path.Combine(Folder(user, password, "outbox"), DateTime.UtcNow.Ticks + ".eml"), "Subject: " + subject + "\nContent-Language: " + language + "\n\n" + body);
         }
 
         private static string[] Versions(string folder)
@@ -111,29 +99,29 @@ namespace BackupAgent.WebService.BAService
             }
         }
 
-        private string AccountFolder(string user)
+        private string[] Stored(string user, string password, string computer, string path)
+        {
+            string prefix = path.TrimEnd('/', '\\');
+            return Directory.GetDirectories(Folder(user, password, "files", computer)).Where(folder =>
+            {
+                string stored = Uri.UnescapeDataString(Path.GetFileName(folder));
+                return stored == prefix || stored.StartsWith(prefix + Path.DirectorySeparatorChar);
+            }).ToArray();
+        }
+
+        private string Account(string user)
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BAWebService", new Uri(Url).Host, user)).FullName;
         }
 
-        private string CheckedAccount(string user, string password)
+        private string Folder(string user, string password, params string[] names)
         {
             if (!Login(user, password))
             {
-                throw new UnauthorizedAccessException("Login failed for " + user);
+                throw new UnauthorizedAccessException();
             }
 
-            return AccountFolder(user);
-        }
-
-        private string FilesFolder(string user, string password)
-        {
-            return Directory.CreateDirectory(Path.Combine(CheckedAccount(user, password), "files")).FullName;
-        }
-
-        private string FileFolder(string user, string password, string computer, string path)
-        {
-            return Directory.CreateDirectory(Path.Combine(FilesFolder(user, password), computer, Uri.EscapeDataString(path))).FullName;
+            return Directory.CreateDirectory(Path.Combine(new[] { Account(user) }.Concat(names).ToArray())).FullName;
         }
     }
 }

@@ -99,7 +99,6 @@ namespace BackupAgent.Backuper
             {
                 if (IsLocked || IsProcessing)
                 {
-                    DiagnosticsService.GetDiagnosticsService().Log(DiagnosticLevel.Warning, process + " refused: the service is locked or busy");
                     return;
                 }
 

@@ -14,9 +14,7 @@ namespace BackupAgent.Communication
 
         private string password;
 
-        private string trackLogsFolder;
-
-        private bool trackServerResponse;
+        private string trackFile;
 
         public static CommunicationService Instance { get; private set; }
 
@@ -27,8 +25,7 @@ namespace BackupAgent.Communication
                 server = new BAWebService { Url = webref, Timeout = timeout * 1000 },
                 userName = userName,
                 password = password,
-                trackLogsFolder = trackLogsFolder,
-                trackServerResponse = trackServerResponse
+                trackFile = trackServerResponse ? Path.Combine(trackLogsFolder, "ServerResponses.log") : null
             };
         }
 
@@ -41,9 +38,9 @@ namespace BackupAgent.Communication
         public T Call<T>(Func<BAWebService, string, string, T> request)
         {
             T answer = request(server, userName, password);
-            if (trackServerResponse)
+            if (trackFile != null)
             {
-                File.AppendAllText(Path.Combine(trackLogsFolder, "ServerResponses.log"), DateTime.Now + " " + answer + Environment.NewLine);
+                File.AppendAllText(trackFile, DateTime.Now + " " + answer + Environment.NewLine);
             }
 
             return answer;

@@ -7,8 +7,6 @@ namespace BackupAgent.Logging
 
     public static class EventLogWriter
     {
-        private const string Source = "OnlineBackupService";
-
         private static bool logReports = true;
 
         public static void InitEventLogWriter(bool logReports)
@@ -40,7 +38,7 @@ namespace BackupAgent.Logging
         {
             if (logReports)
             {
-                EventLog.WriteEntry(Source, message, type, eventId);
+                EventLog.WriteEntry("OnlineBackupService", message, type, eventId);
             }
         }
     }

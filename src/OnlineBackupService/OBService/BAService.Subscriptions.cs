@@ -2,6 +2,7 @@ namespace BackupAgent.Service
 {
     using Backuper;
     using Communication;
+    using Known.Objects;
     using Logging;
     using Remoting.Service.Factory;
     using Reporter;
@@ -31,15 +32,16 @@ namespace BackupAgent.Service
 
         private static void SubscribeGuiService()
         {
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.GetStatusHandler = GetStatus;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.IsServiceBusyHandler = () => IsServiceBusy;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.ServiceStateHandler = () => ServiceState;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.CancelBackupHandler = CancelBackup;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.SetActiveClientHandler = SetActiveClient;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.ResetActiveClientHandler = ResetActiveClient;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.BackupTaskHandler = BackupTask;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.StopServiceHandler = StopService;
-            FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService.IsClientInTSHandler = () => IsClientInTS;
+            GuiServiceManager guiService = FactoryManager.Instance.ServerRemoteObjectsFatory.GuiService;
+            guiService.GetStatusHandler = GetStatus;
+            guiService.IsServiceBusyHandler = () => IsServiceBusy;
+            guiService.ServiceStateHandler = () => ServiceState;
+            guiService.CancelBackupHandler = CancelBackup;
+            guiService.SetActiveClientHandler = SetActiveClient;
+            guiService.ResetActiveClientHandler = ResetActiveClient;
+            guiService.BackupTaskHandler = BackupTask;
+            guiService.StopServiceHandler = StopService;
+            guiService.IsClientInTSHandler = () => IsClientInTS;
         }
 
         private static void SubscribeSoftwareUpdater()

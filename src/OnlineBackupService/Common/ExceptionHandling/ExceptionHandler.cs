@@ -10,7 +10,7 @@ namespace BackupAgent.Common.ExceptionHandling
 
         static ExceptionHandler()
         {
-            AppDomain.CurrentDomain.UnhandledException += delegate(object sender, UnhandledExceptionEventArgs e)
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
             {
                 DefaultExceptionHandler(e.ExceptionObject as Exception, "Unhandled exception");
             };

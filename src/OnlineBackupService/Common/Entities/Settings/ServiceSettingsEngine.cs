@@ -22,11 +22,6 @@ namespace BackupAgent.Common.Entities.Settings
 
         public void Load()
         {
-            if (!File.Exists(SettingsPath))
-            {
-                return;
-            }
-
             ServiceSettings loaded;
             using (Stream stream = File.OpenRead(SettingsPath))
             {

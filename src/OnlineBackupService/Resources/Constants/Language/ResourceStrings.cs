@@ -6,8 +6,8 @@ namespace BackupAgent.Resources.Constants.Language
     {
         private static readonly Dictionary<string, string> English = new Dictionary<string, string>
         {
-            { "SETTINGS_PATH_NOT_FOUND", @"The settings of OnlineBackupService were not found: set ClientApplicationData under HKLM\SOFTWARE\OnlineBackupService to the folder that holds ServiceSettings.xml." },
-            { "SERVICE_SETTINGS_FILE_NOT_FOUND", "ServiceSettings.xml was not read: OnlineBackupService runs with its default settings." }
+            { "SETTINGS_PATH_NOT_FOUND", @"No settings: HKLM\SOFTWARE\OnlineBackupService\ClientApplicationData must name the folder of ServiceSettings.xml." },
+            { "SERVICE_SETTINGS_FILE_NOT_FOUND", "ServiceSettings.xml was not read." }
         };
 
         public static string Language { get; set; }

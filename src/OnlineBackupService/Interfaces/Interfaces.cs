@@ -1,5 +1,10 @@
 namespace BackupAgent.Interfaces
 {
+    public interface IObserver
+    {
+        void Update(ISubject subject, string mode, object data);
+    }
+
     public interface ISubject
     {
         void Attach(IObserver observer);

@@ -1,7 +1,0 @@
-namespace BackupAgent.Interfaces
-{
-    public interface IObserver
-    {
-        void Update(ISubject subject, string mode, object data);
-    }
-}
