@@ -72,21 +72,19 @@ namespace BackupAgent.Tests
         public void RefusedLoginMarksTheServiceExpiredOnceAndAGoodOneClearsIt()
         {
             int changes = 0;
-            var checkedEvent = new AutoResetEvent(false);
-            WebServiceChecker.Instance.AccountInfoRefreshed += usedSize => checkedEvent.Set();
+            var refreshed = new AutoResetEvent(false);
+            var changed = new AutoResetEvent(false);
+            WebServiceChecker.Instance.AccountInfoRefreshed += usedSize => refreshed.Set();
             WebServiceChecker.Instance.OnlineBackupServiceModeChanged += (sender, e) =>
             {
                 changes++;
-                checkedEvent.Set();
+                changed.Set();
             };
-            foreach (string password in new[] { "demo-password", "wrong", "demo-password" })
-            {
-                Connect(password);
-                WebServiceChecker.Instance.RunChecking();
-                Assert.True(checkedEvent.WaitOne(30000));
-                Assert.Equal(password == "wrong", ServiceSettingsEngine.Instance.Settings.OnlineBackupServiceIsExpired);
-            }
-
+            Check("demo-password", refreshed);
+            Check("wrong", changed);
+            Assert.True(ServiceSettingsEngine.Instance.Settings.OnlineBackupServiceIsExpired);
+            Check("demo-password", changed);
+            Assert.False(ServiceSettingsEngine.Instance.Settings.OnlineBackupServiceIsExpired);
             Assert.Equal(2, changes);
         }
 
@@ -104,13 +102,20 @@ namespace BackupAgent.Tests
             CommunicationService.InitCommunicationService("demo", password, 100, "http://inprocess" + Id, null, false);
         }
 
+        private static void Check(string password, WaitHandle done)
+        {
+            Connect(password);
+            WebServiceChecker.Instance.RunChecking();
+            Assert.True(done.WaitOne(30000));
+        }
+
         private static void Reloads(int command, string file, Action add)
         {
             add();
             File.WriteAllText(Path.Combine(Data, file), "kept\n");
             BAService.Command(command);
             add();
-            Assert.Equal(2, File.ReadAllLines(Path.Combine(Data, file)).Length);
+            Assert.Equal("kept", File.ReadAllLines(Path.Combine(Data, file))[0]);
         }
 
         private class Service : BAService

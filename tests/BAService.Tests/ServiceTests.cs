@@ -37,7 +37,6 @@ namespace BackupAgent.Tests
             Until(() => Stored("service", Data).Length == 2);
         }
 
-        // The samples with a stand-in host of their own, and a Mono registry naming them.
         public static string Settings(string name)
         {
             string data = Folder(name);
@@ -70,7 +69,7 @@ namespace BackupAgent.Tests
         {
             for (int i = 0; !condition(); i++)
             {
-                Assert.True(i < 900, "timed out");
+                Assert.True(i < 900);
                 Thread.Sleep(100);
             }
         }
