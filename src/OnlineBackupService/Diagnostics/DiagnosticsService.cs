@@ -46,7 +46,7 @@ namespace BackupAgent.Diagnostics
             lock (WriteLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.AppendAllText(path, DateTime.Now.ToString("u") + " [" + Thread.CurrentThread.Name + "] " + message + Environment.NewLine);
+                File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " [" + Thread.CurrentThread.Name + "] " + message + Environment.NewLine);
             }
         }
     }
