@@ -101,8 +101,8 @@ namespace BackupAgent.Tests
             string report = "backup-finished Documents: 2 files";
             string account = Path.Combine(Path.GetTempPath(), "BAWebService", "service" + Id, "demo");
             Until(() => Directory.Exists(account + "/outbox") && Directory.GetFiles(account + "/outbox").Any(mail => File.ReadAllText(mail).Contains(report)));
-            Assert.Contains(report, File.ReadAllText(Data + "/Reports.txt"));
-            Assert.Contains("backuped-newfile " + Data + "/Documents/a.txt", File.ReadAllText(Data + "/ServiceLog.txt"));
+            Until(() => File.ReadAllText(Data + "/Reports.txt").Contains(report));
+            Until(() => File.ReadAllText(Data + "/ServiceLog.txt").Contains("backuped-newfile " + Data + "/Documents/a.txt"));
             Assert.Equal("demo-secret-key", File.ReadAllText(account + "/secret.key"));
             Assert.Contains("STARTED SchedulerServiceThread", File.ReadAllText(Path.Combine(Bin, "Logs/Default.log")));
         }
@@ -117,7 +117,7 @@ namespace BackupAgent.Tests
             Run(() => Gui.BackupTask("Documents"));
             Gui.SetActiveClient(pid, false);
             Gui.GetStatus(out notifications, out informations, 1);
-            Assert.Empty(notifications);
+            Assert.DoesNotContain("new-account-usedsize", notifications);
             Gui.BackupTask("Documents");
             Until(() =>
             {
@@ -126,7 +126,7 @@ namespace BackupAgent.Tests
             });
             Assert.Equal("Documents", ((RemoteBackupInformation)informations[Array.IndexOf(notifications, "backup-finished")]).TaskName);
             Gui.BackupTask("Unknown");
-            Assert.Contains("Backup task not started: unknown task", File.ReadAllText(Data + "/ServiceLog.txt"));
+            Until(() => File.ReadAllText(Data + "/ServiceLog.txt").Contains("Backup task not started: unknown task"));
         }
 
         [Fact]

@@ -86,10 +86,9 @@ namespace BackupAgent.Backuper
         public void CancelProcess(BackuperCancelReason reason, bool wait)
         {
             cancelled = true;
-            Thread thread = processThread;
-            if (wait && thread != null)
+            if (wait)
             {
-                thread.Join();
+                processThread?.Join();
             }
         }
 
@@ -113,17 +112,21 @@ namespace BackupAgent.Backuper
         {
             try
             {
-                object result = work();
-                state = BackuperState.Idle;
+                object result;
+                try
+                {
+                    result = work();
+                }
+                finally
+                {
+                    state = BackuperState.Idle;
+                }
+
                 Subject.Notify(finishedMode, result);
             }
             catch (Exception exception)
             {
                 DiagnosticsService.GetDiagnosticsService(DiagnosticsService.LoggerInstance.Background).ReportDiaganostigInformation(DiagnosticLevel.Critical, new object[] { finishedMode }, exception);
-            }
-            finally
-            {
-                state = BackuperState.Idle;
             }
         }
 
