@@ -14,6 +14,7 @@ namespace BackupAgent.Backuper
     using Entities;
     using Known.Objects.Framework;
     using ResourceModel;
+    using Service;
 
     public class BackupService
     {
@@ -59,8 +60,7 @@ namespace BackupAgent.Backuper
 
         public void StartBackupByName(string taskName)
         {
-            SchedulerService.Instance.Load();
-            SchedulerService.Instance.BackupTask(SchedulerService.Instance.Tasks.GetTask(taskName));
+            BAService.BackupTask(taskName);
         }
 
         public void StartRestore(RestoreTask task, string computer)
