@@ -1,5 +1,5 @@
 // Stand-in for the backup server's web service (BAWebService.asmx, the settings' webref). It keeps each account in
-// <temp>/BAWebService/<host of Url>/<user>/: its password, a folder of versions for each stored file, the secret key, an outbox.
+// <temp>/BAWebService/<host of Url>/<user>/.
 namespace BackupAgent.WebService.BAService
 {
     using System;

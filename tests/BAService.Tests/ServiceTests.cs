@@ -20,7 +20,7 @@ namespace BackupAgent.Tests
 
     using static ServiceFixture;
 
-    // BAService.exe in the console with the samples, for the tests below; a line of input must stop it.
+    // BAService.exe in the console with the samples; a line of input must stop it.
     public class ServiceFixture : IDisposable
     {
         public static readonly string Id = "t" + Guid.NewGuid().ToString("N");
@@ -111,8 +111,8 @@ namespace BackupAgent.Tests
         public void ActiveClientGetsTheNotificationsOfItsBackupAndAnUnknownTaskStartsNothing()
         {
             int pid = Process.GetCurrentProcess().Id;
-            string[] notifications = null;
-            ArrayList informations = null;
+            string[] notifications;
+            ArrayList informations;
             Gui.ResetActiveClient(pid);
             Run(() => Gui.BackupTask("Documents"));
             Gui.SetActiveClient(pid, false);

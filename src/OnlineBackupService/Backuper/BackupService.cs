@@ -149,7 +149,12 @@ namespace BackupAgent.Backuper
             IEnumerable<string> files = task.Resources.SelectMany(resource => CommunicationService.Instance.Call((server, user, password) => server.ListFiles(user, password, computer, resource)));
             int count = ForEach(files, file =>
             {
-                string target = Path.Combine(task.Destination, file.Replace(":", string.Empty).TrimStart('/', '\\'));
+                string target = Path.GetFullPath(Path.Combine(task.Destination, file.Replace(":", string.Empty).TrimStart('/', '\\')));
+                if (!target.StartsWith(Path.GetFullPath(task.Destination + Path.DirectorySeparatorChar)))
+                {
+                    throw new UnauthorizedAccessException(target);
+                }
+
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.WriteAllBytes(target, CommunicationService.Instance.Call((server, user, password) => server.DownloadFile(user, password, computer, file)));
             });

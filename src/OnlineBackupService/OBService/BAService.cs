@@ -398,7 +398,7 @@ namespace BackupAgent.Service
                 }
             }
 
-            if (currentMode == ServiceStartMode.Manual && !SchedulerService.IsClientRunning())
+            if (expectedMode == ServiceStartMode.Manual && !SchedulerService.IsClientRunning())
             {
                 service.OnStop();
                 service.Stop();
