@@ -1,4 +1,4 @@
-// Stand-in for the backup server's web service (BAWebService.asmx, the settings' webref). It keeps each account in
+// Stand-in for the backup server's web service (the settings' webref). It keeps each account in
 // <temp>/BAWebService/<host of Url>/<user>/.
 namespace BackupAgent.WebService.BAService
 {

@@ -150,7 +150,7 @@ namespace BackupAgent.Backuper
             int count = ForEach(files, file =>
             {
                 string target = Path.GetFullPath(Path.Combine(task.Destination, file.Replace(":", string.Empty).TrimStart('/', '\\')));
-                if (!target.StartsWith(Path.GetFullPath(task.Destination + Path.DirectorySeparatorChar)))
+                if (!target.StartsWith(Path.GetFullPath(task.Destination + Path.DirectorySeparatorChar), StringComparison.Ordinal))
                 {
                     throw new UnauthorizedAccessException(target);
                 }
