@@ -544,8 +544,7 @@ namespace BackupAgent.Service
                         if (notificationReceived.Count != status.Count)
                             LoggerService.LogWarning("Service notifications out of sync.");
                         notificationReceived.CopyTo(notifications);
-                        var st = (ArrayList)status.Clone();
-                        remoteBackupInformations = st;
+                        remoteBackupInformations = (ArrayList)status.Clone();
                         for (int i = 0; i < notificationReceived.Count; i++)
                         {
                             DiagnosticsService.GetDiagnosticsService().ReportDiaganostigInformation(DiagnosticLevel.Warning, new object[0], "******* " + id + " notificationReceived[" + i + "] = " + notificationReceived[i]);
