@@ -6,6 +6,7 @@ namespace BackupAgent.Utils.System
     {
         public static string GetClientApplicationData()
         {
+            lock (typeof(Win32))
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OnlineBackupService"))
             {
                 string folder = key?.GetValue("ClientApplicationData") as string;
